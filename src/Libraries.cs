@@ -1,0 +1,1 @@
+public enum Libraries {gamesWorkshop, playboy, gaming00, everything};
