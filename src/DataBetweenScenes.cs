@@ -16,7 +16,7 @@ public class DataBetweenScenes : MonoBehaviour
 
 	void LoadRootDirectory()
 	{
-		StreamReader reader = new StreamReader(Application.dataPath + @"\root.txt");
+		StreamReader reader = new StreamReader(Application.dataPath + Path.DirectorySeparatorChar + "root.txt");
 		string tempRead = reader.ReadLine();
 		if(!string.IsNullOrEmpty(tempRead))
 			rootDirectory = tempRead;

@@ -36,7 +36,7 @@ public class LibraryProcessor : MonoBehaviour
 		IEnumerator DaRealClass (Vector3 nextMagLocation) 
 		{
 			string[] files = Directory.GetFiles(localData.rootDirectory + directoryToLoad, "*.pdf");
-			string[] thumbs = Directory.GetFiles(localData.rootDirectory + "previews" + @"\", "*.png");
+			string[] thumbs = Directory.GetFiles(localData.rootDirectory + "previews" + Path.DirectorySeparatorChar, "*.png");
 
 			//Stretch table to cover mags
 			Vector3 tempScale = table.transform.localScale;
@@ -52,14 +52,14 @@ public class LibraryProcessor : MonoBehaviour
 				tempObject.name = Path.GetFileName(files[i]);
 				// Previews are keyed by file name plus .png only, so same-named PDFs in different
 				// folders share one preview.
-				int present = System.Array.IndexOf(thumbs, localData.rootDirectory + @"previews" + @"\" + Path.GetFileName(files[i])+ ".png");
+				int present = System.Array.IndexOf(thumbs, localData.rootDirectory + @"previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i])+ ".png");
 				tempPDFTest = tempObject.GetComponentInChildren<PDFTest>();
 				tempPDFTest.pdfToLoad = directoryToLoad + Path.GetFileName(files[i]);
 
 				if(present > -1)
 				{
 					tempPDFTest.tex = new Texture2D(256, 256, TextureFormat.ARGB32, false);
-					var fileData = System.IO.File.ReadAllBytes(localData.rootDirectory + @"previews" + @"\" + Path.GetFileName(files[i]) + ".png");
+					var fileData = System.IO.File.ReadAllBytes(localData.rootDirectory + @"previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i]) + ".png");
 					tempPDFTest.tex.LoadImage(fileData);
 					tempPDFTest.GetComponentInChildren<MeshRenderer>().material.mainTexture = tempPDFTest.tex;
 				}
@@ -72,7 +72,7 @@ public class LibraryProcessor : MonoBehaviour
 					tempPDFTest.GetComponentInChildren<MeshRenderer>().material.mainTexture = tempPDFTest.tex;
 
 					var bytes = tempPDFTest.tex.EncodeToPNG();
-		       		File.WriteAllBytes(localData.rootDirectory + "previews" + @"\" + Path.GetFileName(files[i] + ".png"), bytes);
+		       		File.WriteAllBytes(localData.rootDirectory + "previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i] + ".png"), bytes);
 					pdfDocumentXXX = null;
 				}
 				 // Issues step 0.5 along z from -75 up to 75, then wrap to a new row 5 lower in x.

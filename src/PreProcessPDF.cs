@@ -32,15 +32,15 @@ public class PreProcessPDF : MonoBehaviour
 	 IEnumerator StartDatClass () 
 	{
          string[] files = Directory.GetFiles(rootDirectory, "*.pdf", SearchOption.AllDirectories);
-		// Paths are built by plain concatenation, so rootDirectory must end with a backslash.
-		string[] thumbs = Directory.GetFiles(rootDirectory + "previews" + @"\", "*.png");
+		// Paths are built by plain concatenation, so rootDirectory must end with a separator.
+		string[] thumbs = Directory.GetFiles(rootDirectory + "previews" + Path.DirectorySeparatorChar, "*.png");
 
 		Paroxe.PdfRenderer.PDFRenderer pdfRenderer = new Paroxe.PdfRenderer.PDFRenderer();
 
 		for(int i=0; i<files.Length; i++)
 		{
 			//Check we don't already have a thumb
-			int present = System.Array.IndexOf(thumbs, rootDirectory + "previews" + @"\" + Path.GetFileName(files[i])+ ".png");
+			int present = System.Array.IndexOf(thumbs, rootDirectory + "previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i])+ ".png");
 
 			if(present > -1)
 			{
@@ -50,7 +50,7 @@ public class PreProcessPDF : MonoBehaviour
 				Paroxe.PdfRenderer.PDFDocument pdfDocumentZZZ = new Paroxe.PdfRenderer.PDFDocument(files[i]);
 				Texture2D tempTex = pdfRenderer.RenderPageToTexture( pdfDocumentZZZ.GetPage(0), 256, 256);
 				var bytes = tempTex.EncodeToPNG();
-		       	File.WriteAllBytes(rootDirectory + "previews" + @"\" + Path.GetFileName(files[i] + ".png"), bytes);
+		       	File.WriteAllBytes(rootDirectory + "previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i] + ".png"), bytes);
 				pdfDocumentZZZ = null;
 			}
 			localText.text = "StockroomVR Processing PDFs - Please Wait\n\n" + i + " / " + files.Length + "\n\n" + files[i] + "\n\n\n\nPress ESCAPE To Quit\n\nPress ENTER to Skip PreProcessing (might chug)";
@@ -74,7 +74,7 @@ public class PreProcessPDF : MonoBehaviour
 	{
 		// The first line of root.txt in Application.dataPath replaces the root only when it is
 		// non-empty.
-		StreamReader reader = new StreamReader(Application.dataPath + @"\root.txt");
+		StreamReader reader = new StreamReader(Application.dataPath + Path.DirectorySeparatorChar + "root.txt");
 		string tempRead = reader.ReadLine();
 		if(!string.IsNullOrEmpty(tempRead))
 			rootDirectory = tempRead;

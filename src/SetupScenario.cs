@@ -68,8 +68,8 @@ public class SetupScenario : MonoBehaviour
 			GameObject tempSRM = Instantiate(stockroomManagerToSpawn, Vector3.zero, Quaternion.identity) as GameObject;
 			StockroomManager tempStockroomManager = tempSRM.GetComponent<StockroomManager>();
 			// currentStockroom indexes rootSubDirectories and must be below its count. The
-			// trailing backslash keeps relative paths ending in a separator.
-			tempStockroomManager.pathForDynamicPaths = rootSubDirectories[localData.currentStockroom]+@"\";
+			// trailing separator keeps relative paths ending in a separator.
+			tempStockroomManager.pathForDynamicPaths = rootSubDirectories[localData.currentStockroom]+Path.DirectorySeparatorChar;
 			tempStockroomManager.useDynamicPaths = true;
 			tempStockroomManager.StartDatClass();
 		}
@@ -78,7 +78,7 @@ public class SetupScenario : MonoBehaviour
 
 	void LoadRootDirectory()
 	{
-		StreamReader reader = new StreamReader(Application.dataPath + @"\root.txt");
+		StreamReader reader = new StreamReader(Application.dataPath + Path.DirectorySeparatorChar + "root.txt");
 		string tempRead = reader.ReadLine();
 		if(!string.IsNullOrEmpty(tempRead))
 			rootDirectory = tempRead;

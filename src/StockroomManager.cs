@@ -44,7 +44,7 @@ public class StockroomManager : MonoBehaviour {
 				if(smallerPaths.Length > 0)
 				{
 					for(int i=0; i<smallerPaths.Length; i++)
-						dynamicPathsToLoad.Add(smallerPaths[i].Replace(localData.rootDirectory.Substring(0,localData.rootDirectory.Length-1), string.Empty) + @"\");
+						dynamicPathsToLoad.Add(smallerPaths[i].Replace(localData.rootDirectory.Substring(0,localData.rootDirectory.Length-1), string.Empty) + Path.DirectorySeparatorChar);
 				}
 				numberOfTables += dynamicPathsToLoad.Count;
 			}
