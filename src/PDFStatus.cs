@@ -12,6 +12,10 @@ public class PDFStatus : MonoBehaviour
 
 	public VRTK_InteractableObject io;
 		
+	void Start()
+	{
+		RegisterForTouchpad("Controller (right)");
+	}
 	
 	void RegisterForTouchpad (string name) 
 	{
