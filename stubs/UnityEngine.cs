@@ -444,7 +444,7 @@ namespace UnityEngine
 				LoadScene();
 			foreach (MonoBehaviour behaviour in Behaviours())
 			{
-				if (!behaviour.started && behaviour)
+				if (!behaviour.started)
 				{
 					behaviour.started = true;
 					Send(behaviour, "Start", null);
@@ -452,12 +452,12 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour behaviour in Behaviours())
 			{
-				if (behaviour.started && behaviour)
+				if (behaviour.started)
 					Send(behaviour, "Update", null);
 			}
 			foreach (Routine routine in routines.ToList())
 			{
-				if (routine.frame < frame && routine.wake <= time && routines.Contains(routine))
+				if (routine.frame < frame && routine.wake <= time)
 					Step(routine);
 			}
 			foreach (Object o in doomed.ToList())
