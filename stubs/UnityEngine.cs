@@ -343,7 +343,7 @@ namespace UnityEngine
 	{
 		public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		public static readonly List<GameObject> objects = new List<GameObject>();
-		public static float time;
+		internal static float time;
 		internal static bool building;
 		internal static string sceneToLoad;
 		internal static readonly List<Object> doomed = new List<Object>();
@@ -378,10 +378,9 @@ namespace UnityEngine
 
 		internal static void Add(GameObject root)
 		{
-			List<MonoBehaviour> added = root.GetComponentsInChildren<MonoBehaviour>().ToList();
 			objects.AddRange(root.GetComponentsInChildren<Transform>().Select(t => t.gameObject));
 			if (!building)
-				added.ForEach(Wake);
+				Array.ForEach(root.GetComponentsInChildren<MonoBehaviour>(), Wake);
 		}
 
 		internal static void Wake(Component component)
