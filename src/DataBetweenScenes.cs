@@ -18,6 +18,7 @@ public class DataBetweenScenes : MonoBehaviour
 	{
 		StreamReader reader = new StreamReader(Application.dataPath + Path.DirectorySeparatorChar + "root.txt");
 		string tempRead = reader.ReadLine();
+		reader.Close();
 		if(!string.IsNullOrEmpty(tempRead))
 			rootDirectory = tempRead;
 	}

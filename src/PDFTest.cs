@@ -35,10 +35,10 @@ public class PDFTest : MonoBehaviour
 	{
 		if(cheat)
 		{
-			if(Input.GetKeyUp(KeyCode.B))
+			if(Input.GetKeyUp(KeyCode.B) && !grabbed)
 				Grab(null, new InteractableObjectEventArgs());
-			if(Input.GetKeyUp(KeyCode.B))
-				Grab(null, new InteractableObjectEventArgs());
+			else if(Input.GetKeyUp(KeyCode.B))
+				UnGrab(null, new InteractableObjectEventArgs());
 		}
 	}
 
@@ -102,10 +102,12 @@ public class PDFTest : MonoBehaviour
 		pdfDocumentXXX = tempPromise.Result;
 
 		pageCount = pdfDocumentXXX.GetPageCount();
-		StartCoroutine(UpdatePageAsync(2048, 2048, largeTex));
+		// A release during the load has already asked for the thumbnail.
+		if(grabbed)
+			StartCoroutine(UpdatePageAsync(2048, 2048, largeTex));
 
-		// Physics resumes only after the document has loaded and the first large render has
-		// started.
+		// Physics resumes only after the document has loaded and, while held, the first large
+		// render has started.
 		localRigidbody.isKinematic = false;
 	}
 	
@@ -126,6 +128,7 @@ public class PDFTest : MonoBehaviour
 
 		localBoxCollider.enabled = true;
 
+		Destroy(tex);
 		tex = null;
 		tex = new Texture2D(256, 256, TextureFormat.ARGB32, false);
 		// Re-renders the current page at thumbnail size. nukePDF then drops the document and
@@ -206,6 +209,9 @@ public class PDFTest : MonoBehaviour
 		/// </summary>
 		IEnumerator UpdatePageAsync(int x, int y, Texture2D textToUse, MeshRenderer meshRendererToUse, int pageToUse, bool nukePDF, bool nukeLargeTex, bool useBigPage)
 		{
+			// A release before GrabCoroutine has loaded the document waits for it.
+			while (pdfDocumentXXX == null)
+				yield return null;
 
 			if (pdfDocumentXXX.IsValid)
 			{
@@ -277,7 +283,9 @@ public class PDFTest : MonoBehaviour
 							}
 							case BigPageTypes.ground: 
 							{
+								// ground keeps the height it was given.
 								newUnitsReduction = 12;
+								bigPageMax = tempV3.z;
 								break;
 							}
 						}
@@ -298,6 +306,7 @@ public class PDFTest : MonoBehaviour
 			if(nukePDF)
 			{
 				pdfDocumentXXX = null;
+				Destroy(largeTex);
 				largeTex = null;
 			}
 		}

@@ -51,6 +51,7 @@ public class PreProcessPDF : MonoBehaviour
 				Texture2D tempTex = pdfRenderer.RenderPageToTexture( pdfDocumentZZZ.GetPage(0), 256, 256);
 				var bytes = tempTex.EncodeToPNG();
 		       	File.WriteAllBytes(rootDirectory + "previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i] + ".png"), bytes);
+				Destroy(tempTex);
 				pdfDocumentZZZ = null;
 			}
 			localText.text = "StockroomVR Processing PDFs - Please Wait\n\n" + i + " / " + files.Length + "\n\n" + files[i] + "\n\n\n\nPress ESCAPE To Quit\n\nPress ENTER to Skip PreProcessing (might chug)";
@@ -76,6 +77,7 @@ public class PreProcessPDF : MonoBehaviour
 		// non-empty.
 		StreamReader reader = new StreamReader(Application.dataPath + Path.DirectorySeparatorChar + "root.txt");
 		string tempRead = reader.ReadLine();
+		reader.Close();
 		if(!string.IsNullOrEmpty(tempRead))
 			rootDirectory = tempRead;
 	}

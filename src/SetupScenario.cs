@@ -80,6 +80,7 @@ public class SetupScenario : MonoBehaviour
 	{
 		StreamReader reader = new StreamReader(Application.dataPath + Path.DirectorySeparatorChar + "root.txt");
 		string tempRead = reader.ReadLine();
+		reader.Close();
 		if(!string.IsNullOrEmpty(tempRead))
 			rootDirectory = tempRead;
 	}

@@ -176,11 +176,14 @@ public class JobTests : IDisposable
 		Assert.Equal(0, Red(Shown("BigPage big")));
 		Transform big = GameObject.Find("BigPage big").transform;
 		Transform human = GameObject.Find("BigPage human").transform;
+		Transform ground = GameObject.Find("BigPage ground").transform;
 		Assert.Equal(48.75f, big.localScale.x, 0.001f);
 		Assert.Equal(65f, big.localScale.z, 0.001f);
 		Assert.Equal(33f, big.position.y, 0.001f);
 		Assert.Equal(1.5f, human.localScale.x, 0.001f);
 		Assert.Equal(2f, human.localScale.z, 0.001f);
+		Assert.Equal(0.75f, ground.localScale.x, 0.001f);
+		Assert.Equal(1f, ground.localScale.z, 0.001f);
 
 		Program.Do("swipe -0.5");
 		Assert.Equal(0, issue.m_Page);
@@ -193,10 +196,21 @@ public class JobTests : IDisposable
 		Program.Do("swipe 0");
 		Assert.Equal(1, issue.m_Page);
 
+		Texture2D large = issue.largeTex;
+		Texture2D preview = issue.tex;
 		Program.Do("release a.pdf");
 		Assert.Equal(256, Shown("a.pdf").width);
 		Assert.Equal(50, Red(Shown("a.pdf")));
 		Assert.Null(issue.largeTex);
+		Assert.False(large);
+		Assert.False(preview);
+
+		// Released before the document has loaded.
+		issue.io.Grab(null);
+		issue.io.Release(null);
+		Program.Settle();
+		Assert.Equal(256, Shown("a.pdf").width);
+		Assert.Equal(50, Red(Shown("a.pdf")));
 	}
 
 	[Fact]
