@@ -67,13 +67,13 @@ public class LibraryProcessor : MonoBehaviour
 				{
 					// With no cached preview, page 0 is rendered at 256x256 and written to
 					// previews for later runs.
-					Paroxe.PdfRenderer.PDFDocument pdfDocumentXXX = new Paroxe.PdfRenderer.PDFDocument(localData.rootDirectory +tempPDFTest.pdfToLoad);
-					tempPDFTest.tex = pdfRenderer.RenderPageToTexture( pdfDocumentXXX.GetPage(0), 256, 256);
+					Paroxe.PdfRenderer.PDFDocument pdfDocument = new Paroxe.PdfRenderer.PDFDocument(localData.rootDirectory +tempPDFTest.pdfToLoad);
+					tempPDFTest.tex = pdfRenderer.RenderPageToTexture( pdfDocument.GetPage(0), 256, 256);
 					tempPDFTest.GetComponentInChildren<MeshRenderer>().material.mainTexture = tempPDFTest.tex;
 
 					var bytes = tempPDFTest.tex.EncodeToPNG();
 		       		File.WriteAllBytes(localData.rootDirectory + "previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i] + ".png"), bytes);
-					pdfDocumentXXX = null;
+					pdfDocument = null;
 				}
 				 // Issues step 0.5 along z from -75 up to 75, then wrap to a new row 5 lower in x.
 				 // That gives 301 issues per row, and the position carries over between tables.

@@ -14,7 +14,7 @@ public class PDFTest : MonoBehaviour
 
 	Paroxe.PdfRenderer.PDFRenderer pdfRenderer = new Paroxe.PdfRenderer.PDFRenderer();
 	public int m_Page;
-	Paroxe.PdfRenderer.PDFDocument pdfDocumentXXX;
+	Paroxe.PdfRenderer.PDFDocument pdfDocument;
 	public Texture2D tex;
 	public GameObject leftController;
 	public GameObject rightController;
@@ -99,9 +99,9 @@ public class PDFTest : MonoBehaviour
 		var tempPromise = Paroxe.PdfRenderer.PDFDocument.LoadDocumentFromUrlAsync(localData.rootDirectory + pdfToLoad);
 		while(!tempPromise.HasFinished)
 			yield return null;
-		pdfDocumentXXX = tempPromise.Result;
+		pdfDocument = tempPromise.Result;
 
-		pageCount = pdfDocumentXXX.GetPageCount();
+		pageCount = pdfDocument.GetPageCount();
 		// A release during the load has already asked for the thumbnail.
 		if(grabbed)
 			StartCoroutine(UpdatePageAsync(2048, 2048, largeTex));
@@ -175,10 +175,10 @@ public class PDFTest : MonoBehaviour
 
 	public void UpdatePage(int x, int y)
 	{
-		if (pdfDocumentXXX.IsValid)
+		if (pdfDocument.IsValid)
 		{
 			// The modulo needs pageCount above zero, otherwise integer division throws.
-			tex = pdfRenderer.RenderPageToTexture( pdfDocumentXXX.GetPage(m_Page % pageCount), x, y);
+			tex = pdfRenderer.RenderPageToTexture( pdfDocument.GetPage(m_Page % pageCount), x, y);
 			MeshRenderer[] tempMesh = GetComponentsInChildren<MeshRenderer>();
 			for(int i=0; i<tempMesh.Length; i++)
 			{
@@ -210,17 +210,17 @@ public class PDFTest : MonoBehaviour
 		IEnumerator UpdatePageAsync(int x, int y, Texture2D textToUse, MeshRenderer meshRendererToUse, int pageToUse, bool nukePDF, bool nukeLargeTex, bool useBigPage)
 		{
 			// A release before GrabCoroutine has loaded the document waits for it.
-			while (pdfDocumentXXX == null)
+			while (pdfDocument == null)
 				yield return null;
 
-			if (pdfDocumentXXX.IsValid)
+			if (pdfDocument.IsValid)
 			{
 				Future<byte[]> m_AsyncRendering = new Future<byte[]>();
 				Paroxe.PdfRenderer.PDFRenderer.RenderSettings renderSettings = new Paroxe.PdfRenderer.PDFRenderer.RenderSettings();
 				System.Threading.Thread m_Thread = new System.Threading.Thread(() => 
 				{
 					// The result is stored before SetDone, so GetResult cannot see it unset.
-					m_AsyncRendering.SetResult (pdfRenderer.RenderPageToByteArray( pdfDocumentXXX.GetPage(pageToUse % pageCount), x, y, null,renderSettings));
+					m_AsyncRendering.SetResult (pdfRenderer.RenderPageToByteArray( pdfDocument.GetPage(pageToUse % pageCount), x, y, null,renderSettings));
 					m_AsyncRendering.SetDone();
 				});
 				
@@ -231,7 +231,7 @@ public class PDFTest : MonoBehaviour
 				}
 				// pageToUse was copied at the call, so a flip during rendering still finishes the
 				// page it started.
-				pdfRenderer.RenderPageToExistingTexture(pdfDocumentXXX.GetPage(pageToUse % pageCount), textToUse, null, renderSettings, m_AsyncRendering.GetResult());
+				pdfRenderer.RenderPageToExistingTexture(pdfDocument.GetPage(pageToUse % pageCount), textToUse, null, renderSettings, m_AsyncRendering.GetResult());
 
 				if(meshRendererToUse == null)
 				{
@@ -305,7 +305,7 @@ public class PDFTest : MonoBehaviour
 			
 			if(nukePDF)
 			{
-				pdfDocumentXXX = null;
+				pdfDocument = null;
 				Destroy(largeTex);
 				largeTex = null;
 			}
@@ -317,8 +317,8 @@ public class PDFTest : MonoBehaviour
 		/// </summary>
 		Vector3 HandleAspectRatio(float reductionAmountByType, float bigPageScale, Vector3 startingScale)
 		{
-			startingScale.x = (pdfDocumentXXX.GetPageWidth( m_Page % pageCount)) / bigPageScale;
-            		startingScale.z = (pdfDocumentXXX.GetPageHeight( m_Page % pageCount)) / bigPageScale;
+			startingScale.x = (pdfDocument.GetPageWidth( m_Page % pageCount)) / bigPageScale;
+            		startingScale.z = (pdfDocument.GetPageHeight( m_Page % pageCount)) / bigPageScale;
 
 			float newYPos = reductionAmountByType / startingScale.z;
 			startingScale.x *= newYPos;

@@ -47,12 +47,12 @@ public class PreProcessPDF : MonoBehaviour
 			}
 			else
 			{
-				Paroxe.PdfRenderer.PDFDocument pdfDocumentZZZ = new Paroxe.PdfRenderer.PDFDocument(files[i]);
-				Texture2D tempTex = pdfRenderer.RenderPageToTexture( pdfDocumentZZZ.GetPage(0), 256, 256);
+				Paroxe.PdfRenderer.PDFDocument pdfDocument = new Paroxe.PdfRenderer.PDFDocument(files[i]);
+				Texture2D tempTex = pdfRenderer.RenderPageToTexture( pdfDocument.GetPage(0), 256, 256);
 				var bytes = tempTex.EncodeToPNG();
 		       	File.WriteAllBytes(rootDirectory + "previews" + Path.DirectorySeparatorChar + Path.GetFileName(files[i] + ".png"), bytes);
 				Destroy(tempTex);
-				pdfDocumentZZZ = null;
+				pdfDocument = null;
 			}
 			localText.text = "StockroomVR Processing PDFs - Please Wait\n\n" + i + " / " + files.Length + "\n\n" + files[i] + "\n\n\n\nPress ESCAPE To Quit\n\nPress ENTER to Skip PreProcessing (might chug)";
 
