@@ -191,23 +191,23 @@ public class PDFTest : MonoBehaviour
 		/// Shorthand for the current page with the document kept and the big pages updated. The
 		/// inner coroutine keeps running after this one ends.
 		/// </summary>
-		IEnumerator UpdatePageAsync(int x, int y, Texture2D textToUse)
+		IEnumerator UpdatePageAsync(int x, int y, Texture2D texToUse)
 		{
-			StartCoroutine(UpdatePageAsync(x, y, textToUse, null, m_Page, false, false, true));
+			StartCoroutine(UpdatePageAsync(x, y, texToUse, null, m_Page, false, false, true));
 			yield return null;
 		}
 
-		IEnumerator UpdatePageAsync(int x, int y, Texture2D textToUse, bool nukePDF, bool nukeLargeText, bool useBigPage)
+		IEnumerator UpdatePageAsync(int x, int y, Texture2D texToUse, bool nukePDF, bool nukeLargeTex, bool useBigPage)
 		{
-			StartCoroutine(UpdatePageAsync(x, y, textToUse, null, m_Page, nukePDF, nukeLargeText, useBigPage));
+			StartCoroutine(UpdatePageAsync(x, y, texToUse, null, m_Page, nukePDF, nukeLargeTex, useBigPage));
 			yield return null;
 		}
 
 		/// <summary>
-		/// Page bytes are rendered on a worker thread. They are uploaded into textToUse on the main
+		/// Page bytes are rendered on a worker thread. They are uploaded into texToUse on the main
 		/// thread, because Unity textures may only be touched there.
 		/// </summary>
-		IEnumerator UpdatePageAsync(int x, int y, Texture2D textToUse, MeshRenderer meshRendererToUse, int pageToUse, bool nukePDF, bool nukeLargeTex, bool useBigPage)
+		IEnumerator UpdatePageAsync(int x, int y, Texture2D texToUse, MeshRenderer meshRendererToUse, int pageToUse, bool nukePDF, bool nukeLargeTex, bool useBigPage)
 		{
 			// A release before GrabCoroutine has loaded the document waits for it.
 			while (pdfDocument == null)
@@ -215,23 +215,23 @@ public class PDFTest : MonoBehaviour
 
 			if (pdfDocument.IsValid)
 			{
-				Future<byte[]> m_AsyncRendering = new Future<byte[]>();
+				Future<byte[]> asyncRendering = new Future<byte[]>();
 				Paroxe.PdfRenderer.PDFRenderer.RenderSettings renderSettings = new Paroxe.PdfRenderer.PDFRenderer.RenderSettings();
-				System.Threading.Thread m_Thread = new System.Threading.Thread(() => 
+				System.Threading.Thread renderThread = new System.Threading.Thread(() => 
 				{
 					// The result is stored before SetDone, so GetResult cannot see it unset.
-					m_AsyncRendering.SetResult (pdfRenderer.RenderPageToByteArray( pdfDocument.GetPage(pageToUse % pageCount), x, y, null,renderSettings));
-					m_AsyncRendering.SetDone();
+					asyncRendering.SetResult (pdfRenderer.RenderPageToByteArray( pdfDocument.GetPage(pageToUse % pageCount), x, y, null,renderSettings));
+					asyncRendering.SetDone();
 				});
 				
-				m_Thread.Start();
-				while (!m_AsyncRendering.IsDone)
+				renderThread.Start();
+				while (!asyncRendering.IsDone)
 				{
 					yield return null;
 				}
 				// pageToUse was copied at the call, so a flip during rendering still finishes the
 				// page it started.
-				pdfRenderer.RenderPageToExistingTexture(pdfDocument.GetPage(pageToUse % pageCount), textToUse, null, renderSettings, m_AsyncRendering.GetResult());
+				pdfRenderer.RenderPageToExistingTexture(pdfDocument.GetPage(pageToUse % pageCount), texToUse, null, renderSettings, asyncRendering.GetResult());
 
 				if(meshRendererToUse == null)
 				{
@@ -245,7 +245,7 @@ public class PDFTest : MonoBehaviour
 
 						tempT[1].transform.localScale = HandleAspectRatio(0.5f, 64f, tempV3);
 						tempMesh[i].material.mainTexture = null;
-						tempMesh[i].material.mainTexture = textToUse;
+						tempMesh[i].material.mainTexture = texToUse;
 					}
 				} 
 				else 
@@ -254,7 +254,7 @@ public class PDFTest : MonoBehaviour
 					Vector3 tempV3 = tempT[1].localScale;
 					tempT[1].transform.localScale = HandleAspectRatio(0.5f, 64f, tempV3);
 					meshRendererToUse.material.mainTexture = null;
-					meshRendererToUse.material.mainTexture = textToUse;
+					meshRendererToUse.material.mainTexture = texToUse;
 				}
 
 				if(useBigPage)
@@ -295,10 +295,10 @@ public class PDFTest : MonoBehaviour
             			// it at 33.
             			tempPosition.y = bigPage[i].transform.localScale.z / 2f + 0.5f;
             			bigPage[i].transform.position = tempPosition;
-						textToUse.filterMode = FilterMode.Bilinear;
-						textToUse.anisoLevel = 8;
+						texToUse.filterMode = FilterMode.Bilinear;
+						texToUse.anisoLevel = 8;
 
-						bigPage[i].GetComponent<MeshRenderer>().material.mainTexture = textToUse;
+						bigPage[i].GetComponent<MeshRenderer>().material.mainTexture = texToUse;
 					}
 				}
 			}
@@ -312,17 +312,17 @@ public class PDFTest : MonoBehaviour
 		}
 
 		/// <summary>
-		/// The z scale becomes reductionAmountByType while width keeps the page ratio, and
-		/// bigPageScale cancels out. For example, a 600x800 page with target 2 gives x 1.5 and z 2.
+		/// The z scale becomes targetHeight while width keeps the page ratio, and
+		/// unitsReduction cancels out. For example, a 600x800 page with target 2 gives x 1.5 and z 2.
 		/// </summary>
-		Vector3 HandleAspectRatio(float reductionAmountByType, float bigPageScale, Vector3 startingScale)
+		Vector3 HandleAspectRatio(float targetHeight, float unitsReduction, Vector3 startingScale)
 		{
-			startingScale.x = (pdfDocument.GetPageWidth( m_Page % pageCount)) / bigPageScale;
-            		startingScale.z = (pdfDocument.GetPageHeight( m_Page % pageCount)) / bigPageScale;
+			startingScale.x = (pdfDocument.GetPageWidth( m_Page % pageCount)) / unitsReduction;
+            		startingScale.z = (pdfDocument.GetPageHeight( m_Page % pageCount)) / unitsReduction;
 
-			float newYPos = reductionAmountByType / startingScale.z;
-			startingScale.x *= newYPos;
-			startingScale.z *= newYPos;
+			float scaleFactor = targetHeight / startingScale.z;
+			startingScale.x *= scaleFactor;
+			startingScale.z *= scaleFactor;
 			return startingScale;
 		}
 
