@@ -43,12 +43,12 @@ public class SetupScenario : MonoBehaviour
 		for(int i=0; i<tempsubDirectories.Length; i++)
 		{
 			rootSubDirectories.Add(tempsubDirectories[i]);	
-			GameObject tempGadge = Instantiate(libraryGateToUse, gateLocation, Quaternion.identity) as GameObject;
-			LibraryGateStatus tempLibraryGateStatus = tempGadge.GetComponent<LibraryGateStatus>();
+			GameObject tempGate = Instantiate(libraryGateToUse, gateLocation, Quaternion.identity) as GameObject;
+			LibraryGateStatus tempLibraryGateStatus = tempGate.GetComponent<LibraryGateStatus>();
 			// Matches the gate's position in rootSubDirectories. GateToNewLibrary stores this as
 			// currentStockroom.
 			tempLibraryGateStatus.libraryID = i;
-			TextMesh tempText = tempGadge.GetComponentInChildren<TextMesh>();
+			TextMesh tempText = tempGate.GetComponentInChildren<TextMesh>();
 			// The label is the folder path with the root prefix removed.
 			tempText.text = tempsubDirectories[i].Replace(rootDirectory, string.Empty);
 			gateLocation.z += 10;
