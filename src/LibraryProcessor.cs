@@ -47,7 +47,7 @@ public class LibraryProcessor : MonoBehaviour
 
 			for(int i=0; i<files.Length; i++)
 			{
-				tempObject = Instantiate(genericMag, nextMagLocation, Quaternion.Euler(-90f, 90f, 0f)) as GameObject;
+				tempObject = Instantiate(genericMag, nextMagLocation, Quaternion.Euler(-90f, 90f, 0f));
 				yield return new WaitForSeconds(durationBetweenSpawns);
 				tempObject.name = Path.GetFileName(files[i]);
 				// Previews are keyed by file name plus .png only, so same-named PDFs in different

@@ -23,7 +23,7 @@ public class SetupScenario : MonoBehaviour
 	{
 		GameObject tempDataHolder = GameObject.FindGameObjectWithTag("DataBetweenScenes");
 		if(tempDataHolder == null)
-			tempDataHolder = Instantiate(dataToSpawn, Vector3.zero, Quaternion.identity) as GameObject;
+			tempDataHolder = Instantiate(dataToSpawn, Vector3.zero, Quaternion.identity);
 		localData = tempDataHolder.GetComponent<DataBetweenScenes>();
 	}
 
@@ -43,7 +43,7 @@ public class SetupScenario : MonoBehaviour
 		for(int i=0; i<tempsubDirectories.Length; i++)
 		{
 			rootSubDirectories.Add(tempsubDirectories[i]);	
-			GameObject tempGate = Instantiate(libraryGateToUse, gateLocation, Quaternion.identity) as GameObject;
+			GameObject tempGate = Instantiate(libraryGateToUse, gateLocation, Quaternion.identity);
 			LibraryGateStatus tempLibraryGateStatus = tempGate.GetComponent<LibraryGateStatus>();
 			// Matches the gate's position in rootSubDirectories. GateToNewLibrary stores this as
 			// currentStockroom.
@@ -65,7 +65,7 @@ public class SetupScenario : MonoBehaviour
 		}
 
 		{
-			GameObject tempSRM = Instantiate(stockroomManagerToSpawn, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject tempSRM = Instantiate(stockroomManagerToSpawn, Vector3.zero, Quaternion.identity);
 			StockroomManager tempStockroomManager = tempSRM.GetComponent<StockroomManager>();
 			// currentStockroom indexes rootSubDirectories and must be below its count. The
 			// trailing separator keeps relative paths ending in a separator.

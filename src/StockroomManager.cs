@@ -62,7 +62,7 @@ public class StockroomManager : MonoBehaviour {
 		// The chain stops once currentTable reaches numberOfTables.
 		if(currentTable < numberOfTables)
 		{
-			GameObject tempTable = Instantiate(table, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject tempTable = Instantiate(table, Vector3.zero, Quaternion.identity);
 			LibraryProcessor tempLibraryProcessor = tempTable.GetComponent<LibraryProcessor>();
 
 			if(useDynamicPaths)
