@@ -16,9 +16,7 @@ public class PreProcessPDF : MonoBehaviour
 	void Start () {
 		LoadRootDirectory();
 
-		bool rootDirectoryExists = false;
-		rootDirectoryExists = Directory.Exists(rootDirectory);
-		if(rootDirectoryExists)
+		if(Directory.Exists(rootDirectory))
 		{
 		 	SetupPreviewsFolder();
 			StartCoroutine(StartDatClass());
