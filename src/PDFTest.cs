@@ -119,11 +119,6 @@ public class PDFTest : MonoBehaviour
 		controllerToWatch.TouchpadTouchStart -= new ControllerInteractionEventHandler(DoTouchpadTouchStart);
 		controllerToWatch.TouchpadAxisChanged -= new ControllerInteractionEventHandler(DoTouchpadAxisChanged);
 		controllerToWatch.TouchpadTouchEnd -= new ControllerInteractionEventHandler(DoTouchpadTouchEnd);
-		MeshRenderer[] tempMesh = GetComponentsInChildren<MeshRenderer>();
-		for(int i=0; i<tempMesh.Length; i++)
-		{
-		}
-		
 		grabbed = false;
 
 		localBoxCollider.enabled = true;
