@@ -12,12 +12,12 @@ using Xunit;
 /// Each test starts the example's scenes over ROOT: A (a.pdf with pages 600x800, 800x600, 600x800, a2.pdf, and
 /// Sub/sub.pdf), B (b.pdf) and Empty. Page i is filled with red 50 * i.
 /// </summary>
-public class JobTests : IDisposable
+public class StockroomTests : IDisposable
 {
 	readonly string dir = Directory.CreateTempSubdirectory().FullName;
 	readonly string root;
 
-	public JobTests()
+	public StockroomTests()
 	{
 		root = Path.Combine(dir, "ROOT") + Path.DirectorySeparatorChar;
 		Pdf("A/a.pdf", 3);
